@@ -191,7 +191,7 @@ namespace MakeRFA
 				m_FileList.Add(file);
 				// The archive name swaps the root folder prefix for the base path and uses forward
 				// slashes.
-				m_RFAList.Add(file.Replace(m_RootDir,m_RFADir).Replace('\\','/'));
+				m_RFAList.Add((m_RFADir + file.Substring(m_RootDir.Length)).Replace('\\','/'));
 			}
 
 			string [] subdirs = Directory.GetDirectories(dir);
