@@ -147,9 +147,9 @@ namespace MakeRFA
 			
 				if ((this.Offset > 2048 || this.Length > 8))
 				{
-					// A length-3 match just past 2048 can use the short form, with offset - 2049,
-					// but only after a literal run longer than 3.
-					if ((this.Length == 3 && priordncc > 3 && this.Offset < 3074))
+					// A length-3 match 2049 to 3072 back can use the short form, with offset - 2049
+					// in ten bits, but only after a literal run longer than 3.
+					if ((this.Length == 3 && priordncc > 3 && this.Offset < 3073))
 					{
 						this.Offset -= 2049;
 						
