@@ -46,10 +46,13 @@ namespace MakeRFA
 			m_RFAList = new ArrayList();
 
 			this.CreateFileList(m_RootDir);
-			// Both lists are sorted on their own, so an entry pairs with its source file by index
-			// only while both sorts give the same order.
-			m_FileList.Sort();
-			m_RFAList.Sort();
+			// The archive names are sorted and each source file moves with its name, so an entry
+			// still pairs with its source file by index.
+			object [] names = m_RFAList.ToArray();
+			object [] files = m_FileList.ToArray();
+			Array.Sort(names,files);
+			m_RFAList = new ArrayList(names);
+			m_FileList = new ArrayList(files);
 
 			Console.WriteLine("Would you like to see a list of the .rfa directories that will be created? Y/N");
 			response = Console.ReadLine();

@@ -31,7 +31,7 @@ namespace MakeRFA.Tests
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			File.WriteAllBytes(path, data);
-			m_Files[path] = data;
+			m_Files[path.Replace('\\', '/')] = data;
 		}
 
 		public void Dispose()
@@ -67,6 +67,9 @@ namespace MakeRFA.Tests
 		[InlineData("Y")]
 		public void ArchiveHoldsEveryFileUnderTheBasePath(string compress)
 		{
+			// "\" is a plain name character here: the archive name has "/" in its place, which
+			// sorts before "sub" where the file's path sorts after "objects/sub".
+			Add("in/objects\\a.txt", Encoding.ASCII.GetBytes("set a"));
 			Run("in\nmod\nN\nout.rfa\n" + compress + "\n\n");
 			byte[] rfa = File.ReadAllBytes("out.rfa");
 			int pos = BitConverter.ToInt32(rfa, 0);
@@ -91,7 +94,7 @@ namespace MakeRFA.Tests
 				location += archivesize;
 				pos += 24;
 			}
-			Assert.Equal(new[] { "mod/main.con", "mod/objects/sub/b.bin", "mod/readme.txt" }, names.OrderBy(n => n, StringComparer.Ordinal));
+			Assert.Equal(new[] { "mod/main.con", "mod/objects/a.txt", "mod/objects/sub/b.bin", "mod/readme.txt" }, names.OrderBy(n => n, StringComparer.Ordinal));
 			Assert.Equal(location, BitConverter.ToInt32(rfa, 0));
 			Assert.Equal(rfa.Length, pos + 4);
 		}
