@@ -20,7 +20,7 @@ namespace MakeRFA
 
 		public byte[] CompressFile(string filename)
 		{
-			m_FileStream = new FileStream(filename,FileMode.Open);
+			m_FileStream = new FileStream(filename,FileMode.Open,FileAccess.Read);
 			m_InputBuffer = new byte[m_FileStream.Length];
 			m_FileStream.Read(m_InputBuffer,0,(int)m_FileStream.Length);
 			// One section per 32768 input bytes, rounded up; 70000 bytes gives (69999 / 32768) + 1
