@@ -97,11 +97,11 @@ namespace MakeRFA
 
 		private void PutFirstDNCC(byte[] outdata, ref int outposition, int datasize)
 		{
-			// Short runs fit in one byte as length + 17, so 238 gives 255; longer runs start with
-			// a zero byte.
+			// Short runs fit in one byte as length + 17, so 238 gives 255; an empty run writes
+			// nothing, as a lone 17 would be read as a match. Longer runs start with a zero byte.
 			if (datasize < 239)
 			{
-				outdata[outposition++] = (byte)(datasize + 17);
+				if (datasize > 0) outdata[outposition++] = (byte)(datasize + 17);
 				return;
 			}
 

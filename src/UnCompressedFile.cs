@@ -323,8 +323,11 @@ namespace MakeRFA
 			int mylength = ((CompressionCode)CompressionControls[0]).DNCC;
 
 			// The first literal run gets its length code before its bytes, in the same form as
-			// Compressor uses.
-			if (mylength < 239) m_OutData[m_OutPosition++] = (byte)(mylength + 17);
+			// Compressor uses; an empty file's run gets none.
+			if (mylength < 239)
+			{
+				if (mylength > 0) m_OutData[m_OutPosition++] = (byte)(mylength + 17);
+			}
 			else
 			{
 				m_OutData[m_OutPosition++] = 00;
