@@ -216,7 +216,7 @@ namespace MakeRFA
 		{
 
 			int startingposition = m_OutPosition;
-			int sectionheader = m_CurrentSection * 32768;
+			int sectionstart = m_CurrentSection * 32768;
 			int inbound = m_InPosition + m_Header[m_CurrentSection].UnCompressedSize;
 			int maxoffset = 0;
 			
@@ -236,7 +236,7 @@ namespace MakeRFA
 
 				// checking 16K of data
 				// we scan backwards from the current position
-				for (int i = m_InPosition - 1; i >= Math.Max(sectionheader,m_InPosition-16384); i--)
+				for (int i = m_InPosition - 1; i >= Math.Max(sectionstart,m_InPosition-16384); i--)
 				{
 					// reset counter.
 					int j = i;
@@ -342,7 +342,7 @@ namespace MakeRFA
 
 			// The input is read a second time from the section start to copy literals and step
 			// over matches in order.
-			m_InPosition = sectionheader;
+			m_InPosition = sectionstart;
 			mylength = ((CompressionCode)CompressionControls[0]).DNCC;
 			
 			// put the first literal
