@@ -138,7 +138,7 @@ namespace MakeRFA
 		
 				if (compress)
 				{
-					Console.Write("Compressing {0}",(string)m_RFAList[i]);
+					Console.Write("Compressing {0}",m_RFAList[i]);
 					FileStream incoming = new FileStream((string)m_FileList[i],FileMode.Open,FileAccess.Read);
 
 					UnCompressedFile comp = new UnCompressedFile(incoming);

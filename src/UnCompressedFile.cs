@@ -52,8 +52,7 @@ namespace MakeRFA
 				// the buffer.
 				m_Header[m_CurrentSection].Location = m_OutPosition - m_Header.Size;
 				Console.Write('.');
-				int z = this.CompressSection();
-				m_Header[m_CurrentSection].CompressedSize = z;
+				m_Header[m_CurrentSection].CompressedSize = this.CompressSection();
 				m_CurrentSection++; 
 			}
 			
@@ -145,11 +144,11 @@ namespace MakeRFA
 					return;
 				}
 			
-				if ((this.Offset > 2048 || this.Length > 8))
+				if (this.Offset > 2048 || this.Length > 8)
 				{
 					// A length-3 match 2049 to 3072 back can use the short form, with offset - 2049
 					// in ten bits, but only after a literal run longer than 3.
-					if ((this.Length == 3 && priordncc > 3 && this.Offset < 3073))
+					if (this.Length == 3 && priordncc > 3 && this.Offset < 3073)
 					{
 						this.Offset -= 2049;
 						
@@ -285,7 +284,7 @@ namespace MakeRFA
 				}
 
 				// unless we have a very small literallength we can ignore comp == 2, it just doesn't pay.
-				if ((literallength > 3 || literallength < 1))
+				if (literallength > 3 || literallength < 1)
 					if (comp == 2) 
 					{
 						m_InPosition++;
@@ -330,7 +329,7 @@ namespace MakeRFA
 			}
 			else
 			{
-				m_OutData[m_OutPosition++] = 00;
+				m_OutData[m_OutPosition++] = 0;
 				mylength -= 18;
 				while (mylength > 255) 
 				{
